@@ -518,7 +518,7 @@ namespace CDView
                 dbCommand.Parameters.Add(prm);
 
                 prm = new SqlParameter("@浏览权限", SqlDbType.NVarChar,255);
-                prm.Value =Enc( cob.浏览权限);
+                prm.Value = cob.浏览权限;
                 dbCommand.Parameters.Add(prm);
 
 				prm=new SqlParameter("@re",SqlDbType.Int,4);
