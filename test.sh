@@ -35,7 +35,7 @@ dotnet build tests/CDView.Tests.csproj --nologo -v q
 for i in $(seq 120); do (echo >/dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.5; done
 
 runner="$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-mono "$runner" tests/bin/Debug/net48/CDView.Tests.dll -parallel none | tee /tmp/cdview-tests.log
+timeout 900 mono "$runner" tests/bin/Debug/net48/CDView.Tests.dll -parallel none | tee /tmp/cdview-tests.log
 # The plain closing line: N passed, N failed.
 sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/cdview-tests.log |
   awk '{ print $1 - $2 - $3 - $4 " passed, " $2 + $3 " failed, " $4 " skipped" }'

@@ -90,5 +90,94 @@ namespace CDView.Tests
             Assert.Equal(1, mdb.UpdateUser(user));
             Assert.Equal(new[] { "此帐号未被激活，无法登录系统！" }, SignIn(mdb, user.用户登录名, "pw2", false));
         }
+        int NewJuan(string 档号, int projectID, int imageID)
+        {
+            return Convert.ToInt32(Scalar("insert 卷内目录(档号,aid,projectID,imageID) values(@p0,@p1,@p2,@p3);select ID=@@IDENTITY;", 档号, 档号 + "-aid", projectID, imageID));
+        }
+
+        [Fact]
+        public void Catalogue_Update_Exists_Count_List_AndDelete()
+        {
+            int project = Math.Abs(mark.GetHashCode());
+            int id = NewJuan("A" + mark, project, 0);
+            NewJuan("B" + mark, project, 0);
+            Assert.True(mdb.existAid("A" + mark));
+            Assert.False(mdb.existAid("none" + mark));
+            Assert.Equal(0, mdb.updateJuanData(new C_Juan { id = id, 档号 = "C" + mark, 顺序号 = "2", 文号 = "文1", 产权人 = "人", 题名 = "题名一", 日期 = "2020", 页号 = "5" }));
+            Assert.Equal("题名一", Scalar("select 题名 from 卷内目录 where 档号=@p0", "C" + mark));
+            Assert.Equal(2, mdb.countJuanData("select count(*) from 卷内目录 where projectID=" + project));
+            Assert.Equal(new[] { "A" + mark + "-aid", "B" + mark + "-aid" }, mdb.getAidByProjectID(project).Cast<string[]>().Select(a => a[0]));
+
+            Scalar("insert 完成情况(juanID) values(@p0)", id);
+            Assert.Equal(0, mdb.deleteJuanData(id));
+            Assert.Equal(0, Scalar("select count(*) from 卷内目录 where id=@p0", id));
+            Assert.Equal(0, Scalar("select count(*) from 完成情况 where juanID=@p0", id));
+            Assert.Equal(1, mdb.DeleteJuanBy档号("B" + mark));
+            Assert.Equal(0, mdb.countJuanData("select count(*) from 卷内目录 where projectID=" + project));
+        }
+
+        [Fact]
+        public void DeleteAllData_EmptiesTheTables()
+        {
+            NewJuan("A" + mark, 1, 0);
+            mdb.InsertProject("项目" + mark, 1);
+            mdb.InsertFile(new byte[] { 1 });
+            mdb.InsertBrowserLog(1, 1);
+            Scalar("insert D51(档号) values(@p0)", mark);
+            Assert.Equal(1, mdb.DeleteAllData());
+            foreach (string table in new[] { "卷内目录", "项目名称", "图像文件", "浏览日志", "D51", "D52", "D53" })
+                Assert.Equal(0, Scalar("select count(*) from " + table));
+        }
+
+        [Fact]
+        public void DataTables_SaveAddedChangedAndDeletedRows()
+        {
+            void Save(string table, string column, Func<DataTable, bool> update)
+            {
+                Scalar("insert " + table + "(" + column + ") values(@p0),(@p1)", "a" + mark, "b" + mark);
+                var dt = new DataTable();
+                new SqlDataAdapter("select * from " + table + " where " + column + " like '%" + mark + "'", C_Config.conStr).Fill(dt);
+                dt.Select(column + "='a" + mark + "'")[0][column] = "c" + mark;
+                dt.Select(column + "='b" + mark + "'")[0].Delete();
+                var row = dt.NewRow();
+                row[column] = "d" + mark;
+                dt.Rows.Add(row);
+                Assert.Empty(Dialogs.Ok(() => Assert.True(update(dt))));
+                var saved = new DataTable();
+                new SqlDataAdapter("select " + column + " from " + table + " where " + column + " like '%" + mark + "' order by " + column, C_Config.conStr).Fill(saved);
+                Assert.Equal(new[] { "c" + mark, "d" + mark }, saved.Rows.Cast<DataRow>().Select(r => r[0]));
+            }
+            Save("卷内目录", "档号", mdb.UpdateJuanByDataTable);
+            Save("D52", "档号", dt => mdb.UpdateYSByDataTable(dt, "D52"));
+            Save("题名模板", "模板", mdb.UpdateTemplateByDataTable);
+        }
+
+        [Fact]
+        public void InsertProject_GivesANewID_AndTheSameForTheSameNameAndType()
+        {
+            int id = mdb.InsertProject("项目" + mark, 2);
+            Assert.True(id > 0);
+            Assert.Equal(id, mdb.InsertProject("项目" + mark, 2));
+            Assert.Equal(id, mdb.getProjectID("项目" + mark, 2));
+            Assert.NotEqual(id, mdb.InsertProject("项目" + mark, 3));
+            Assert.Equal(0, mdb.getProjectID("其他" + mark, 2));
+        }
+
+        [Fact]
+        public void InsertBrowserLog_GivesGrowingIDs()
+        {
+            int first = mdb.InsertBrowserLog(1, 2);
+            Assert.True(first > 0);
+            Assert.True(mdb.InsertBrowserLog(1, 3) > first);
+        }
+
+        [Fact]
+        public void ImageFiles_ComeBackThroughTheCatalogueRow()
+        {
+            var bytes = Enumerable.Range(0, 100000).Select(i => (byte)(i * 7)).ToArray();
+            int juan = NewJuan("A" + mark, 0, mdb.InsertFile(bytes));
+            Assert.Equal(bytes, mdb.getImageFile(juan));
+            Assert.Empty(mdb.getImageFile(-1));
+        }
     }
 }

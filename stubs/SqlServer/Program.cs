@@ -256,6 +256,10 @@ class Session(TcpClient client, string mariadb)
                     bytes = r.ReadBytes(size);
                 }
                 return type == 0xE7 ? Encoding.Unicode.GetString(bytes) : bytes;
+            case 0x22:   // IMAGE
+                r.ReadInt32();
+                int count = r.ReadInt32();
+                return count == -1 ? DBNull.Value : r.ReadBytes(count);
             default:
                 throw new NotSupportedException("TDS parameter type 0x" + type.ToString("X2"));
         }
@@ -279,7 +283,7 @@ class Session(TcpClient client, string mariadb)
             foreach (var column in schema)
             {
                 w.Write(0);
-                w.Write((ushort)(column.IsAutoIncrement == true ? 0x11 : 0x05));   // nullable (SqlClient reads a not-null int as fixed-length), identity or read/write
+                w.Write((ushort)(column.IsAutoIncrement == true ? 0x11 : 0x09));   // nullable (SqlClient reads a not-null int as fixed-length), identity or updatable
                 TypeInfo(column.DataType);
                 w.Write(Text(column.ColumnName));
             }
