@@ -104,7 +104,7 @@ namespace CDView
             }
             catch (Exception ex)
             {
-
+                connection.Close();
                 Debug.WriteLine(ex.Message);
                 return false;
             }
@@ -159,7 +159,7 @@ namespace CDView
 
                cmd.Parameters.Add(prm);
                 curConnection.Open();
-                cmd.ExecuteReader();
+                cmd.ExecuteNonQuery();
                 Success = prm.Value.ToString() == "1" ? false : true;
             }
             catch (Exception ex)
@@ -220,6 +220,7 @@ namespace CDView
 			{
                 ds = null;
 				Debug.WriteLine( ex.Message );
+				conn.Close();
 				return null;
 			}
 			
@@ -257,6 +258,7 @@ namespace CDView
             catch (Exception ex)
             {
                 dbTrans.Rollback();
+                dbConn.Close();
                 Console.WriteLine(ex.ToString());
                 Console.WriteLine("Sorry, 卷内目录 can not be delete.");
                 return -1;
@@ -316,10 +318,12 @@ namespace CDView
             catch (Exception ex)
             {
                 dbTrans.Rollback();
+                dbConn.Close();
                 Console.WriteLine(ex.ToString());
                 Console.WriteLine("Sorry, 卷内目录 can not be delete.");
                 return -1;
             }
+            dbConn.Close();
             return value;          
         }
 
@@ -352,11 +356,12 @@ namespace CDView
 			catch (Exception ex)
 			{
 				dbTrans.Rollback();
+				dbConn.Close();
 				Console.WriteLine(ex.ToString());
 				Console.WriteLine("Sorry, 删除数据 can not be delete.");            
 				return -1;
 			}
-			
+			dbConn.Close();
 			return value;
 		}
 
@@ -820,6 +825,7 @@ namespace CDView
             }
             catch (Exception ex)
             {
+                conn.Close();
                 string msg = "[GetAllArchTypes]错误： " + ex.Message;
                 MessageBox.Show(ex.Message);
             }
@@ -857,6 +863,7 @@ namespace CDView
             }
             catch (Exception ex)
             {
+                conn.Close();
                 string msg = "[getProjectByArchType]错误： " + ex.Message;
                 MessageBox.Show(ex.Message);
             }
@@ -924,6 +931,7 @@ namespace CDView
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.Message);
+                conn.Close();
                 return null;
             }			
 			conn.Close();			
@@ -951,6 +959,7 @@ namespace CDView
 			catch (Exception ex)
 			{
 				Debug.WriteLine(ex.Message);
+				conn.Close();
 				return null;
 			}
 			conn.Close();
@@ -977,6 +986,7 @@ namespace CDView
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.Message);
+                conn.Close();
                 return null;
             }
             conn.Close();
@@ -1018,6 +1028,7 @@ namespace CDView
 			catch (Exception ex)
 			{
 				Debug.WriteLine(ex.Message);
+				conn.Close();
 				return null;
 			}			
 			conn.Close();			
@@ -1059,6 +1070,7 @@ namespace CDView
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.Message);
+                conn.Close();
                 return null;
             }
             conn.Close();
@@ -1101,10 +1113,12 @@ namespace CDView
                 catch (Exception ex)
                 {
                     dbTrans.Rollback();
+                    dbConn.Close();
                     Console.WriteLine(ex.ToString());
                     Console.WriteLine("Sorry, 新增项目名称时出错.");
                     return -1;
                 }
+                dbConn.Close();
                 return returnValue;
         }
 
@@ -1138,10 +1152,12 @@ namespace CDView
             catch (Exception ex)
             {
                 dbTrans.Rollback();
+                dbConn.Close();
                 Console.WriteLine(ex.ToString());
                 Console.WriteLine("Sorry, 新增项目名称时出错.");
                 return -1;
             }
+            dbConn.Close();
             return returnValue;
         }
 
@@ -1175,10 +1191,12 @@ namespace CDView
             catch (Exception ex)
             {
                 dbTrans.Rollback();
+                dbConn.Close();
                 Console.WriteLine(ex.ToString());
                 Console.WriteLine("Sorry, 获取项目ID时出错.");
                 return -1;
             }
+            dbConn.Close();
             return returnValue;
         }
 
@@ -1203,6 +1221,7 @@ namespace CDView
 			catch (Exception ex)
 			{
 				Debug.WriteLine(ex.Message);
+				conn.Close();
 				return null;
 			}		
 
@@ -1234,6 +1253,7 @@ namespace CDView
             {
                 ds = null;
                 Debug.WriteLine(ex.Message);
+                conn.Close();
                 return null;
             }
             conn.Close();
@@ -1263,6 +1283,7 @@ namespace CDView
             catch (Exception ex)
             {
                 Debug.WriteLine(ex.Message);
+                conn.Close();
                 return null;
             }
 
@@ -1305,11 +1326,13 @@ namespace CDView
             catch (Exception ex)
             {
                 dbTrans.Rollback();
+                dbConn.Close();
                 Console.WriteLine(ex.ToString());
                 Console.WriteLine("Sorry, 新增项目名称时出错.");
                 return -1;
             }
 
+            dbConn.Close();
             return returnValue;
         }
 

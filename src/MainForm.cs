@@ -184,6 +184,8 @@ namespace CDView
             linear_brush.WrapMode = System.Drawing.Drawing2D.WrapMode.TileFlipXY;
 
             dc.DrawString(s, f, linear_brush, the_point);
+            linear_brush.Dispose();
+            f.Dispose();
 
         }
 
@@ -236,6 +238,8 @@ namespace CDView
 
             // Restore the graphics context.
             dc.Restore(saved_state);
+            linear_brush.Dispose();
+            f.Dispose();
         }
 
         private void printDocument1_PrintPage(object sender, PrintPageEventArgs e)
@@ -263,8 +267,8 @@ namespace CDView
             int w = rcRealNew.Width;
             int h = rcRealNew.Height;
             int t = 0;
-            // Swaps so w is always the shorter side and h the longer, which makes the printed box
-            // portrait regardless of the selection's orientation.
+            // Swaps so w is always the shorter side and h the longer; t is left above 0 for a
+            // landscape selection, whose sides are turned back when it is drawn.
             if (w > h)
             {
                 t = w;
@@ -272,24 +276,24 @@ namespace CDView
                 h = t;
             }
             float Ratio =(float)h/(float)w;
-            // Fits the shorter side to 200 and the longer to at most 280, keeping the aspect
-            // ratio. Example: 600x900 gives Ratio 1.5, then w 200 and h 300, and since 300 is over
-            // 280, h 280 and w 186.
+            // Fits the shorter side to 200 and the longer to at most 280 (200 for a landscape
+            // selection, whose longer side runs across), keeping the aspect ratio. Example: 600x900
+            // gives Ratio 1.5, then w 200 and h 300, and since 300 is over 280, h 280 and w 186.
             if (w > 200) 
             {
                 w = 200;
                 h = (int)(w * Ratio);
-                if (h > 280)
-                {
-                    h = 280;
-                    w = (int)(h / Ratio);
-                }
+            }
+            if (h > (t > 0 ? 200 : 280))
+            {
+                h = (t > 0 ? 200 : 280);
+                w = (int)(h / Ratio);
             }
             // Multiplies every coordinate by 4, so the 200x280 box covers 800x1120 page units.
             e.Graphics.PageScale = 4.0f;
             // The source rectangle is given in pixels of the full image, so the print uses the
             // original resolution and not the screen copy.
-            e.Graphics.DrawImage(this.img, new Rectangle(0, 0,w,h),
+            e.Graphics.DrawImage(this.img, new Rectangle(0, 0, t > 0 ? h : w, t > 0 ? w : h),
             this.rcRealNew, GraphicsUnit.Pixel);
 
         }

@@ -112,6 +112,25 @@ insert into D51 values('B',  'b'),('A','a1'),('A','a2');", c).ExecuteNonQuery();
         }
 
         [Fact]
+        public void AFailedRead_ClosesTheFile_SoTheNextReadOpensIt()
+        {
+            using (var c = new SqliteConnection("Data Source=" + file))
+            {
+                c.Open();
+                new SqliteCommand("drop table 档案类型; drop table file;", c).ExecuteNonQuery();
+            }
+            Assert.Null(mdb.GetJuanData("select nothing from nowhere"));
+            Assert.Null(mdb.getDataBySql("nothing=1"));
+            Assert.Null(mdb.getDataByAid("nothing", "A1"));
+            Assert.Null(mdb.getAnDataByAid("题名", "P1", "项目名称", "顺序号"));
+            Assert.Null(mdb.getAllArchTypes());
+            Assert.Null(mdb.getYSDataBySql(new ArrayList { "题名" }, "", "题名"));
+            Assert.Null(mdb.readYSData("nowhere", "内容", "A"));
+            Assert.Equal(2, Dialogs.Ok(() => { Assert.Empty(mdb.GetArchTypesByUser()); Assert.Empty(mdb.getProjectByArchType(1)); }).Count);
+            Assert.Equal("t1,t2", Column(mdb.getDataBySql("aid='A1'"), "title"));
+        }
+
+        [Fact]
         public void Encrypt_DecryptGivesTheTextBack()
         {
             string hex = mdb.Encrypt("密码 pwd1", "ENCRYPTION_KEY");

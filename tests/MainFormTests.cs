@@ -67,29 +67,49 @@ namespace CDView.Tests
             Assert.True(win.rcNew.IsEmpty);
         }
 
-        [Fact]
-        public void Release_OK_PrintsTheRegionFromTheFullImage()
+        // Drags from a to b, answers OK to the print dialog, and gives the columns of the printed
+        // PDF's image line from pdfimages -list (width 3, height 4, x-ppi 12, y-ppi 13).
+        string[] Print(Point a, Point b)
         {
             string pdfs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             Directory.CreateDirectory(pdfs);
             int before = Directory.GetFiles(pdfs, "*.pdf").Length;
-            var client = win.ClientRectangle;
-            win.Press(client.Width / 4, client.Height / 4);
-            win.Drag(client.Width / 2, client.Height);
-            var dialogs = Dialogs.Ok(() => win.Release(client.Width / 2, client.Height));
-
-            Assert.Single(dialogs);
-            float rx = 1200f / client.Width, ry = 800f / client.Height;
-            var sel = win.rcNew;
-            Assert.Equal(new Rectangle((int)(sel.Left * rx), (int)(sel.Top * ry), (int)(sel.Width * rx), (int)(sel.Height * ry)), win.rcRealNew);
+            win.Press(a.X, a.Y);
+            win.Drag(b.X, b.Y);
+            Assert.Single(Dialogs.Ok(() => win.Release(b.X, b.Y)));
             string pdf = null;
             for (int i = 0; i < 300 && pdf == null; i++, Thread.Sleep(100))
                 pdf = Directory.GetFiles(pdfs, "*.pdf").Length > before
                     ? Directory.GetFiles(pdfs, "*.pdf").OrderBy(File.GetLastWriteTime).Last() : null;
             Assert.NotNull(pdf);
-            // The page holds the source picture at full resolution, clipped to the region.
             var list = Process.Start(new ProcessStartInfo("pdfimages", "-list \"" + pdf + "\"") { RedirectStandardOutput = true, UseShellExecute = false });
-            Assert.Matches(@"image\s+1200\s+800\s", list.StandardOutput.ReadToEnd());
+            return list.StandardOutput.ReadToEnd().Split('\n')[2].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        [Fact]
+        public void Release_OK_PrintsTheRegionFromTheFullImage()
+        {
+            var client = win.ClientRectangle;
+            var image = Print(new Point(client.Width / 4, client.Height / 4), new Point(client.Width / 2, client.Height));
+            float rx = 1200f / client.Width, ry = 800f / client.Height;
+            var sel = win.rcNew;
+            Assert.Equal(new Rectangle((int)(sel.Left * rx), (int)(sel.Top * ry), (int)(sel.Width * rx), (int)(sel.Height * ry)), win.rcRealNew);
+            // The page holds the source picture at full resolution, clipped to the region.
+            Assert.Equal(new[] { "image", "1200", "800" }, image.Skip(2).Take(3));
+        }
+
+        [Fact]
+        public void Print_KeepsTheRegionsShape_WithinThe200By280Box()
+        {
+            var client = win.ClientRectangle;
+            // A landscape region prints as drawn, not stretched into a portrait box: both sides at one scale.
+            var image = Print(new Point(0, 0), new Point(client.Width, client.Height / 2));
+            Assert.InRange(float.Parse(image[13]) / float.Parse(image[12]), 0.97f, 1.03f);
+            float across = win.rcRealNew.Width / float.Parse(image[12]);
+            // A narrow region, under 200 pixels across, is still held to 280 high: 1.4 times the
+            // 200 that the landscape one took across.
+            image = Print(new Point(0, 0), new Point(client.Width / 10, client.Height));
+            Assert.InRange(win.rcRealNew.Height / float.Parse(image[13]) / across, 1.37f, 1.43f);
         }
 
         [Fact]

@@ -164,6 +164,26 @@ namespace CDView.Tests
         }
 
         [Fact]
+        public void DeletesAndInserts_GiveTheirConnectionBack()
+        {
+            string conStr = C_Config.conStr;
+            // A pool of two: a call that keeps its connection makes a later Open wait, then throw.
+            C_Config.conStr += ";Max Pool Size=2;Connect Timeout=2";
+            try
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.Equal(1, mdb.DeleteJuanBy档号("none" + mark));
+                    Assert.True(mdb.InsertProject("项目" + mark, 5) > 0);
+                    Assert.True(mdb.InsertFile(new byte[] { 1 }) > 0);
+                    Assert.True(mdb.InsertBrowserLog(1, 1) > 0);
+                    Assert.Equal(1, mdb.DeleteAllData());
+                }
+            }
+            finally { C_Config.conStr = conStr; }
+        }
+
+        [Fact]
         public void InsertBrowserLog_GivesGrowingIDs()
         {
             int first = mdb.InsertBrowserLog(1, 2);
