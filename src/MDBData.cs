@@ -130,7 +130,6 @@ namespace CDView
             }
             catch (Exception ex)
             {
-                string msg = "[SignOut]错误： " + ex.Message;
                 MessageBox.Show(ex.Message);
             }
            
@@ -160,11 +159,10 @@ namespace CDView
                cmd.Parameters.Add(prm);
                 curConnection.Open();
                 cmd.ExecuteNonQuery();
-                Success = prm.Value.ToString() == "1" ? false : true;
+                Success = prm.Value.ToString() != "1";
             }
             catch (Exception ex)
             {
-                string msg = "[SignIn]错误： " + ex.Message;
                 MessageBox.Show(ex.Message);
             }
             curConnection.Close();
@@ -205,10 +203,8 @@ namespace CDView
 		/// <returns></returns>
 		public DataSet GetJuanData(string sqlStr)
 		{			
-			string strSQL = sqlStr;
-			
 			conn.Open();
-			da = new OleDbDataAdapter(strSQL,conn);
+			da = new OleDbDataAdapter(sqlStr,conn);
 			ds = new DataSet();	
 			try
 			{		
@@ -242,7 +238,6 @@ namespace CDView
             SqlCommand dbCommand = new SqlCommand();
 
             string sqlStr = "delete from 卷内目录 where id="+intID.ToString()+"";
-            dbCommand = new SqlCommand();
             dbConn.Open();
             SqlTransaction dbTrans = dbConn.BeginTransaction();
             dbCommand.Connection = dbConn;
@@ -301,7 +296,6 @@ namespace CDView
             SqlCommand dbCommand = new SqlCommand();
 
             string sqlStr = "delete from 卷内目录 where 档号=@aid";
-            dbCommand = new SqlCommand();
             dbConn.Open();
             SqlTransaction dbTrans = dbConn.BeginTransaction();
             dbCommand.Connection = dbConn;
@@ -340,7 +334,6 @@ namespace CDView
 			string strSQL="delete from 卷内目录;delete from 项目名称;delete from 图像文件;delete from 浏览日志";
             strSQL += ";delete from D51;delete from D52;delete from D53";
 
-			dbCommand=new SqlCommand();
 			dbConn.Open();
 			SqlTransaction dbTrans=dbConn.BeginTransaction();
 			dbCommand.Connection=dbConn;
@@ -373,20 +366,19 @@ namespace CDView
 			SqlCommand dbCommand=new SqlCommand();	
 			string strSQL="update 卷内目录 set 档号=@档号,顺序号=@顺序号,文号=@文号,产权人=@产权人,题名=@题名,日期=@日期,页号=@页号 where id=@id";
           
-			dbCommand=new SqlCommand();
 			dbConn.Open();
 			SqlTransaction dbTrans=dbConn.BeginTransaction();
 			dbCommand.Connection=dbConn;
 			dbCommand.Transaction=dbTrans;
 			dbCommand.CommandText=strSQL;			
-			dbCommand.Parameters.AddWithValue("@档号", (object)juan.档号 ?? "");
-			dbCommand.Parameters.AddWithValue("@顺序号", (object)juan.顺序号 ?? "");
-			dbCommand.Parameters.AddWithValue("@文号", (object)juan.文号 ?? "");
-			dbCommand.Parameters.AddWithValue("@产权人", (object)juan.产权人 ?? "");
-			dbCommand.Parameters.AddWithValue("@题名", (object)juan.题名 ?? "");
-			dbCommand.Parameters.AddWithValue("@日期", (object)juan.日期 ?? "");
-			dbCommand.Parameters.AddWithValue("@页号", (object)juan.页号 ?? "");
-			dbCommand.Parameters.AddWithValue("@id", (object)juan.id ?? "");
+			dbCommand.Parameters.AddWithValue("@档号", juan.档号 ?? "");
+			dbCommand.Parameters.AddWithValue("@顺序号", juan.顺序号 ?? "");
+			dbCommand.Parameters.AddWithValue("@文号", juan.文号 ?? "");
+			dbCommand.Parameters.AddWithValue("@产权人", juan.产权人 ?? "");
+			dbCommand.Parameters.AddWithValue("@题名", juan.题名 ?? "");
+			dbCommand.Parameters.AddWithValue("@日期", juan.日期 ?? "");
+			dbCommand.Parameters.AddWithValue("@页号", juan.页号 ?? "");
+			dbCommand.Parameters.AddWithValue("@id", juan.id);
 			try
 			{
 				dbCommand.ExecuteNonQuery();
@@ -418,18 +410,17 @@ namespace CDView
             string strSQL = "update 用户表 set 用户姓名=@用户姓名,用户密码=@用户密码,功能权限=@功能权限,";
             strSQL = strSQL + "部门ID=@部门ID,账户状态=@账户状态,浏览权限=@浏览权限 where 用户ID=@用户ID";
 
-            dbCommand = new SqlCommand();
             dbConn.Open();
             SqlTransaction dbTrans = dbConn.BeginTransaction();
             dbCommand.Connection = dbConn;
             dbCommand.Transaction = dbTrans;
             dbCommand.CommandText = strSQL;
-            dbCommand.Parameters.AddWithValue("@用户姓名", (object)cUser.用户姓名 ?? "");
-            dbCommand.Parameters.AddWithValue("@用户密码", (object)Enc(cUser.用户密码) ?? "");
-            dbCommand.Parameters.AddWithValue("@功能权限", (object)cUser.功能权限 ?? "");
+            dbCommand.Parameters.AddWithValue("@用户姓名", cUser.用户姓名 ?? "");
+            dbCommand.Parameters.AddWithValue("@用户密码", Enc(cUser.用户密码) ?? "");
+            dbCommand.Parameters.AddWithValue("@功能权限", cUser.功能权限 ?? "");
             dbCommand.Parameters.AddWithValue("@部门ID", cUser.部门ID.ToString());
             dbCommand.Parameters.AddWithValue("@账户状态", cUser.激活.ToString());
-            dbCommand.Parameters.AddWithValue("@浏览权限", (object)cUser.浏览权限 ?? "");
+            dbCommand.Parameters.AddWithValue("@浏览权限", cUser.浏览权限 ?? "");
             dbCommand.Parameters.AddWithValue("@用户ID", cUser.用户ID.ToString());
             try
             {
@@ -458,21 +449,18 @@ namespace CDView
         public int countJuanData(string sqlStr)
         {
             int value = 0;
-            int count = 0;
             SqlConnection dbConn = new SqlConnection(C_Config.conStr);
             SqlCommand dbCommand = new SqlCommand();
-            string strSQL = sqlStr;
 
             SqlDataReader dataReader = null;
             try
             {
                 dbConn.Open();
-                dbCommand = new SqlCommand(strSQL, dbConn);
+                dbCommand = new SqlCommand(sqlStr, dbConn);
                 dataReader = dbCommand.ExecuteReader();
                 if (dataReader.Read())
                 {
-                   count= (int)(dataReader.GetValue(0));
-                   value = count;
+                   value = (int)dataReader.GetValue(0);
                 }
                 else
                 {
@@ -539,7 +527,6 @@ namespace CDView
 			}
 			catch (Exception ex)
 			{
-				string msg = "[InsertUser]错误： " + ex.Message;
 				MessageBox.Show(ex.Message);
 			}
 			return value;
@@ -613,7 +600,6 @@ namespace CDView
             {
                 ret.AppendFormat("{0:X2}", b2);
             }
-            ret.ToString();
             return ret.ToString();
         }
         /// <summary>
@@ -659,7 +645,6 @@ namespace CDView
             CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(inputByteArray, 0, inputByteArray.Length);
             cs.FlushFinalBlock();
-            StringBuilder ret = new StringBuilder();
             return System.Text.Encoding.Default.GetString(ms.ToArray());
         }
         #endregion 
@@ -816,7 +801,6 @@ namespace CDView
                     tmp[1] = dataReader.GetValue(1).ToString();
                     tmp[2] = dataReader.GetValue(2).ToString();
                     arry.Add(tmp);
-                    tmp = null;
                 }
                 dbCommand.Dispose();
                 conn.Close();
@@ -826,7 +810,6 @@ namespace CDView
             catch (Exception ex)
             {
                 conn.Close();
-                string msg = "[GetAllArchTypes]错误： " + ex.Message;
                 MessageBox.Show(ex.Message);
             }
             return arry;
@@ -854,7 +837,6 @@ namespace CDView
                     string[] tmp = new string[1];                   
                     tmp[0] = dataReader.GetValue(0).ToString();
                     arry.Add(tmp);
-                    tmp = null;
                 }
                 dbCommand.Dispose();
                 conn.Close();
@@ -864,7 +846,6 @@ namespace CDView
             catch (Exception ex)
             {
                 conn.Close();
-                string msg = "[getProjectByArchType]错误： " + ex.Message;
                 MessageBox.Show(ex.Message);
             }
             return arry;
@@ -895,7 +876,6 @@ namespace CDView
 					tmp[0]=dataReader.GetValue(0).ToString();
 				
 					arry.Add(tmp);	
-					tmp=null;
 				}
                 dbCommand.Dispose();
 				dbConn.Close();
@@ -904,7 +884,6 @@ namespace CDView
 			}
 			catch (Exception ex)
 			{
-				string msg = "[getAidByProjectID]错误： " + ex.Message;
 				MessageBox.Show(ex.Message);				
 			}
 			return arry;
@@ -1366,7 +1345,6 @@ namespace CDView
             }
             catch (Exception ex)
             {
-                string msg = "[getImageFile]错误： " + ex.Message;
                 MessageBox.Show(ex.Message);
             }
             return data;
