@@ -61,16 +61,16 @@ namespace CDView
             try
             {
                 connection.Open();
-                SqlCommand TestConnectioncmd = connection.CreateCommand();
-                TestConnectioncmd.CommandText = SqlString;
-                TestConnectioncmd.Parameters.AddWithValue("@userName", userName ?? "");
-                TestConnectioncmd.Parameters.AddWithValue("@pwd", Pwd ?? "");
-                SqlDataReader TestConnectionDr = TestConnectioncmd.ExecuteReader();
+                SqlCommand dbCommand = connection.CreateCommand();
+                dbCommand.CommandText = SqlString;
+                dbCommand.Parameters.AddWithValue("@userName", userName ?? "");
+                dbCommand.Parameters.AddWithValue("@pwd", Pwd ?? "");
+                SqlDataReader dataReader = dbCommand.ExecuteReader();
 
-                if (TestConnectionDr.Read())
+                if (dataReader.Read())
                 {
-                    string szUser = TestConnectionDr.GetValue(1).ToString();
-                    if (!((Boolean)TestConnectionDr.GetValue(2)))
+                    string szUser = dataReader.GetValue(1).ToString();
+                    if (!((Boolean)dataReader.GetValue(2)))
                     {
                         MessageBox.Show("此帐号未被激活，无法登录系统！");
                     }
@@ -80,11 +80,11 @@ namespace CDView
                         {
                             Success = true;
                             C_Config.appUser = szUser;
-                            C_Config.appUserID = (int)TestConnectionDr.GetValue(3);
-                            C_Config.appRight = TestConnectionDr.GetValue(0).ToString();
-                            C_Config.appUserRealName = TestConnectionDr.GetValue(4).ToString();
-                            C_Config.appUserDeptment = TestConnectionDr.GetValue(6).ToString();
-                            C_Config.appArchTypeRight = TestConnectionDr.GetValue(5).ToString();
+                            C_Config.appUserID = (int)dataReader.GetValue(3);
+                            C_Config.appRight = dataReader.GetValue(0).ToString();
+                            C_Config.appUserRealName = dataReader.GetValue(4).ToString();
+                            C_Config.appUserDeptment = dataReader.GetValue(6).ToString();
+                            C_Config.appArchTypeRight = dataReader.GetValue(5).ToString();
                         }
                         else
                         {
@@ -97,10 +97,10 @@ namespace CDView
                     SignOut();
                     MessageBox.Show("错误的帐号和密码！");
                 }
-                TestConnectioncmd.Dispose();
+                dbCommand.Dispose();
                 connection.Close();
-                TestConnectionDr.Close();
-                TestConnectionDr.Dispose();
+                dataReader.Close();
+                dataReader.Dispose();
             }
             catch (Exception ex)
             {
