@@ -37,13 +37,12 @@ namespace CDView
             this.Text = "图像选定区域打印";
             this.fromImg = image1;
             // Height-to-width ratio of the source, used to size the window to the picture's shape.
-            ratioNum = (float)this.fromImg.Height / (float)this.fromImg.Width;
+            ratioNum = (float)this.fromImg.Height / this.fromImg.Width;
             // Landscape images get a window 1.5 times wider before the height is derived from the
             // ratio.
             if (fromImg.Width > fromImg.Height)
             {
-                int tmp = Width;
-                Width = (int)(tmp * 1.5);
+                Width = (int)(Width * 1.5);
             }
             Height = (int)(Width*ratioNum);
         }
@@ -76,8 +75,7 @@ namespace CDView
                 
                 if (ps.isPaint)
                 {
-                    Graphics graph = ps.dc;
-                    graph.DrawImage(imgResize, ClientRectangle);
+                    ps.dc.DrawImage(imgResize, ClientRectangle);
                 }
                 else
                 {
@@ -156,11 +154,9 @@ namespace CDView
             return base.ProcessCmdKey(ref msg, keyData);
         }
 
-        public void BlockText(Graphics dc, int a, int b)
+        public void BlockText(Graphics dc, int x, int y)
         {
             Font f = new Font("verdana", 12, FontStyle.Bold);
-            int x = a;
-            int y = b;
             string s = "按住鼠标左健拖动...选择区域...";
             int i = 0;
             dc.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -174,7 +170,7 @@ namespace CDView
             // Measured with the form font, not f, so the gradient rectangle only roughly follows
             // the string.
             SizeF the_size = dc.MeasureString(s, this.Font);
-            the_size.Width = (float)(the_size.Width / 8);
+            the_size.Width /= 8;
             the_size.Height /= 8;
 
             PointF the_point = new PointF(x + i, y + i);
@@ -251,8 +247,8 @@ namespace CDView
             // image shown in a 500-wide client gives iRatioX 4, so a selection at Left 50, Width
             // 100 becomes X 200, Width 400. Assumes imgResize was built at the current client
             // size.
-            this.iRatioX = (float)(this.img.Width) / (float)(this.imgResize.Width);
-            this.iRatioY = (float)(this.img.Height) / (float)(this.imgResize.Height);
+            this.iRatioX = (float)this.img.Width / this.imgResize.Width;
+            this.iRatioY = (float)this.img.Height / this.imgResize.Height;
             
             Point location = new Point(0,0);
             location.X = (int)(this.rcNew.Left * this.iRatioX);
@@ -275,7 +271,7 @@ namespace CDView
                 w = h;
                 h = t;
             }
-            float Ratio =(float)h/(float)w;
+            float Ratio =(float)h/w;
             // Fits the shorter side to 200 and the longer to at most 280 (200 for a landscape
             // selection, whose longer side runs across), keeping the aspect ratio. Example: 600x900
             // gives Ratio 1.5, then w 200 and h 300, and since 300 is over 280, h 280 and w 186.
